@@ -172,15 +172,15 @@ namespace Selrira.Globalization.Mvc.DbResources.Repositories
             {
                 sqlConnection.Open();
 
-                // For a specific culture, an invariant-culture row is added first if none exists.
-                // Its value is null, which the NOT NULL Value column rejects.
+                // For a specific culture, an invariant-culture row is added first if none exists,
+                // with the same value, so the key has a fallback text.
                 if (cultureCode != CultureInfo.InvariantCulture.Name)
                 {
                     var sqlCommandNoCulture = new SqlCommand(string.Format("IF NOT EXISTS (SELECT * FROM [{0}] WHERE [Set] = @ResourceSet AND [Key] = @ResourceKey AND [CultureCode] = @ResourceCultureCode) INSERT INTO [{0}] ([Set], [Key], [CultureCode], [Value]) VALUES (@ResourceSet, @ResourceKey, @ResourceCultureCode, @ResourceValue);", ResourceTable), sqlConnection);
                     sqlCommandNoCulture.Parameters.AddWithValue("@ResourceSet", resourceSet);
                     sqlCommandNoCulture.Parameters.AddWithValue("@ResourceKey", resourceKey);
                     sqlCommandNoCulture.Parameters.AddWithValue("@ResourceCultureCode", CultureInfo.InvariantCulture.Name);
-                    sqlCommandNoCulture.Parameters.AddWithValue("@ResourceValue", null);
+                    sqlCommandNoCulture.Parameters.AddWithValue("@ResourceValue", resourceValue);
                     sqlCommandNoCulture.ExecuteNonQuery();
                 }
 
