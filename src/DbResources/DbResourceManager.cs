@@ -23,7 +23,11 @@ namespace Selrira.Globalization.Mvc.DbResources
         /// </summary>
         private RepositoryBase resourceRepository { get { return resourceRepositoryField ?? (resourceRepositoryField = new RepositoryFactory().CreateRepository()); } }
 
-        public DbResourceManager(string set)
+        /// <summary>
+        /// The base constructor with an assembly sets up the base's own cache, which
+        /// base.ReleaseAllResources needs.
+        /// </summary>
+        public DbResourceManager(string set) : base(set, typeof(DbResourceManager).Assembly)
         {
             this.BaseNameField = set;
             resourceSets = new Dictionary<string, DbResourceSet>();
