@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Globalization;
 using Selrira.Globalization.Mvc.DbResources;
 
@@ -11,11 +11,11 @@ namespace Selrira.Globalization.Mvc.DbResources
     /// </summary>
     public static class DbRes
     {
-        static readonly Dictionary<string, DbResourceManager> resourceManagers;
+        static readonly ConcurrentDictionary<string, DbResourceManager> resourceManagers;
 
         static DbRes()
         {
-            resourceManagers = new Dictionary<string, DbResourceManager>();
+            resourceManagers = new ConcurrentDictionary<string, DbResourceManager>();
         }
 
         public static DbResourceManager GetResourceManager(string resourceSet)
@@ -30,8 +30,8 @@ namespace Selrira.Globalization.Mvc.DbResources
 
             DbResourceManager resourceManager;
 
-            // Double-checked creation; the read outside the lock may overlap with an Add on
-            // another thread.
+            // Double-checked creation; the concurrent dictionary lets the read outside the lock
+            // overlap with an add on another thread.
             if (!resourceManagers.TryGetValue(resourceSet, out resourceManager))
             {
                 lock (resourceManagers)
@@ -43,7 +43,7 @@ namespace Selrira.Globalization.Mvc.DbResources
                             IgnoreCase = ignoreCase
                         };
 
-                        resourceManagers.Add(resourceSet, resourceManager);
+                        resourceManagers.TryAdd(resourceSet, resourceManager);
                     }
                 }
             }
