@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Configuration;
 using System.Globalization;
 using System.Resources;
@@ -14,7 +14,7 @@ namespace Selrira.Globalization.Mvc.DbResources
     public sealed class DbResourceManager : ResourceManager
     {
         RepositoryBase resourceRepositoryField;
-        private readonly Dictionary<string, DbResourceSet> resourceSets;
+        private readonly ConcurrentDictionary<string, DbResourceSet> resourceSets;
         private readonly object createResourceSyncLock;
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace Selrira.Globalization.Mvc.DbResources
         public DbResourceManager(string set) : base(set, typeof(DbResourceManager).Assembly)
         {
             this.BaseNameField = set;
-            resourceSets = new Dictionary<string, DbResourceSet>();
+            resourceSets = new ConcurrentDictionary<string, DbResourceSet>();
             createResourceSyncLock = new object();
         }
 
@@ -42,18 +42,21 @@ namespace Selrira.Globalization.Mvc.DbResources
         /// </summary>
         public override void ReleaseAllResources()
         {
-            foreach (var resourceSetEntry in resourceSets)
+            lock (resourceSets)
             {
-                resourceSetEntry.Value.Close();
+                foreach (var resourceSetEntry in resourceSets)
+                {
+                    resourceSetEntry.Value.Close();
+                }
+                resourceSets.Clear();
             }
-            resourceSets.Clear();
             base.ReleaseAllResources();
         }
 
         /// <summary>
         /// Double-checked lookup keyed by culture name. A set is always created, so the
         /// createIfNotExists and tryParents arguments have no effect here. The first read happens
-        /// outside the lock while another thread may be adding to the Dictionary.
+        /// outside the lock, which the concurrent dictionary allows while another thread adds.
         /// </summary>
         protected override ResourceSet InternalGetResourceSet(CultureInfo culture, bool createIfNotExists, bool tryParents)
         {
@@ -66,7 +69,7 @@ namespace Selrira.Globalization.Mvc.DbResources
                     if (!resourceSets.TryGetValue(culture.Name, out resourceSet))
                     {
                         resourceSet = new DbResourceSet(BaseNameField, culture);
-                        resourceSets.Add(culture.Name, resourceSet);
+                        resourceSets.TryAdd(culture.Name, resourceSet);
                     }
                 }
             }
