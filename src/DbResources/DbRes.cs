@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
-using Selrira.Globalization.Mvc.DbResources;
 
 namespace Selrira.Globalization.Mvc.DbResources
 {

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Resources;
 using System.Web.Compilation;
-using Selrira.Globalization.Mvc.DbResources;
 
 namespace Selrira.Globalization.Mvc.DbResources
 {
