@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Resources;
@@ -29,11 +30,11 @@ namespace Selrira.Globalization.Mvc.DbResources
         public DbResourceWriter(IResourceReader resourceReader, string baseName, CultureInfo cultureInfo)
             : this(baseName, cultureInfo)
         {
-            foreach (var resource in resourceReader)
+            foreach (DictionaryEntry resource in resourceReader)
             {
                 // Throws InvalidCastException if any value is not a string, and ArgumentException
                 // if a key repeats.
-                resources.Add((string)((System.Collections.DictionaryEntry)resource).Key, (string)((System.Collections.DictionaryEntry)resource).Value);
+                resources.Add((string)resource.Key, (string)resource.Value);
             }
         }
 
