@@ -29,8 +29,6 @@ namespace Selrira.Globalization.Mvc.DbResources.Repositories
                 throw new ArgumentNullException("cultureCode");
             }
 
-            string resourceValue;
-
             // The UPPER() comparison makes matching case-insensitive even though the created
             // columns use a case-sensitive collation. It also prevents index seeks on those
             // columns.
@@ -51,10 +49,8 @@ namespace Selrira.Globalization.Mvc.DbResources.Repositories
                 sqlConnection.Open();
 
                 // Returns null when no row matches, which callers treat as a missing key.
-                resourceValue = (string)sqlCommand.ExecuteScalar();
+                return (string)sqlCommand.ExecuteScalar();
             }
-
-            return resourceValue;
         }
 
         public override IDictionary<string, string> GetResources(string resourceSet, string cultureCode = "")
@@ -282,17 +278,13 @@ namespace Selrira.Globalization.Mvc.DbResources.Repositories
         /// </summary>
         private int executeNonQuery(string query)
         {
-            int result;
-
             using (var sqlConnection = new SqlConnection(ConnectionString))
             {
                 var sqlCommand = new SqlCommand(query, sqlConnection);
                 sqlConnection.Open();
 
-                result = sqlCommand.ExecuteNonQuery();
+                return sqlCommand.ExecuteNonQuery();
             }
-
-            return result;
         }
     }
 }
